@@ -73,10 +73,8 @@ namespace WebSite
                     return;
                 }
 
-                using (HttpListenerResponse response = context.Response)
-                {
-                    this.Answer(context.Request, response);
-                }
+                this.Answer(context.Request, context.Response);
+                context.Response.Close();
             }
         }
 
