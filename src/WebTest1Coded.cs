@@ -36,6 +36,7 @@ namespace TestDemo
         {
             // 初始化验证规则
             ValidateResponseUrl validationRule1 = new ValidateResponseUrl();
+            this.ValidateResponse += new EventHandler<ValidationEventArgs>(validationRule1.Validate);
 
             // 初始化验证规则
             ValidationRuleFindText validationRule2 = new ValidationRuleFindText();
@@ -45,6 +46,7 @@ namespace TestDemo
             validationRule2.IgnoreCase = false;
             validationRule2.UseRegularExpression = false;
             validationRule2.PassIfTextFound = true;
+            this.ValidateResponse += new EventHandler<ValidationEventArgs>(validationRule2.Validate);
             
             // 初始化验证规则
             ValidationRuleFindText validationRule3 = new ValidationRuleFindText();
@@ -52,6 +54,7 @@ namespace TestDemo
             validationRule3.IgnoreCase = false;
             validationRule3.UseRegularExpression = false;
             validationRule3.PassIfTextFound = true;
+            this.ValidateResponse += new EventHandler<ValidationEventArgs>(validationRule3.Validate);
 
             // 针对 http://127.0.0.1:801/ 进行 Get 调用
             WebTestRequest request1 = new WebTestRequest("http://127.0.0.1:801/");
@@ -107,8 +110,8 @@ namespace TestDemo
             yield return request2;
             request2 = null;
 
-            // 针对  进行 Get 调用
-            WebTestRequest request3 = new WebTestRequest("");
+            // 针对 http://127.0.0.1:801/login_out_deal.aspx 进行 Get 调用
+            WebTestRequest request3 = new WebTestRequest("http://127.0.0.1:801/login_out_deal.aspx");
             request3.ThinkTime = 1;
             request3.ParseDependentRequests = true;
             request3.Headers.Add(new WebTestRequestHeader("Accept", "*/*"));
@@ -146,9 +149,9 @@ namespace TestDemo
             request4.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request4.ExpectedResponseUrl = "http://127.0.0.1:801/login_out_deal.aspx";
             request4.ExpectedHttpStatusCode = 200;
-            // "{{1}}" is read from the context when this request is sent, so it takes whatever
-            // value group "1" holds at that moment.
-            request4.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            // "{{1.driver_sid}}" is read from the context when this request is sent, so it takes
+            // whatever value group "1" holds at that moment.
+            request4.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request4.QueryStringParameters.Add("login_type", "0", false, false);
             request4.QueryStringParameters.Add("user", "admin", false, false);
             request4.QueryStringParameters.Add("v", "true", false, false);
@@ -172,15 +175,15 @@ namespace TestDemo
             request5.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request5.ExpectedResponseUrl = "http://127.0.0.1:801/logo_Index.aspx";
             request5.ExpectedHttpStatusCode = 200;
-            request5.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            request5.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request5.QueryStringParameters.Add("login_type", "0", false, false);
             request5.QueryStringParameters.Add("user", "admin", false, false);
             request5.QueryStringParameters.Add("v", "true", false, false);
             FormPostHttpBody request5Body = new FormPostHttpBody();
-            // These values are taken from groups "2" and "3" as they stand when this request runs.
-            // Group "3" is first written only by a later request.
-            request5Body.FormPostParameters.Add("__VIEWSTATE", "{{2}}");
-            request5Body.FormPostParameters.Add("__EVENTVALIDATION", "{{3}}");
+            // These values are taken from group "2" as it stands when this request runs, so both
+            // come from the same page.
+            request5Body.FormPostParameters.Add("__VIEWSTATE", "{{2.__VIEWSTATE}}");
+            request5Body.FormPostParameters.Add("__EVENTVALIDATION", "{{2.__EVENTVALIDATION}}");
             request5Body.FormPostParameters.Add("bt_MOD_CODE", "wlcp");
             // The path includes the current row's login name, so each iteration posts a different
             // value.
@@ -211,7 +214,7 @@ namespace TestDemo
             request6.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request6.ExpectedResponseUrl = "http://127.0.0.1:801/login_main.aspx";
             request6.ExpectedHttpStatusCode = 200;
-            request6.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            request6.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request6.QueryStringParameters.Add("login_type", "0", false, false);
             request6.QueryStringParameters.Add("user", "admin", false, false);
             request6.QueryStringParameters.Add("v", "true", false, false);
@@ -239,7 +242,7 @@ namespace TestDemo
             request7.Headers.Add(new WebTestRequestHeader("Connection", "Keep-Alive"));
             request7.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request7.ExpectedResponseUrl = "http://127.0.0.1:801/app_main.aspx";
-            request7.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            request7.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request7.QueryStringParameters.Add("login_type", "0", false, false);
             request7.QueryStringParameters.Add("user", "admin", false, false);
             request7.QueryStringParameters.Add("v", "true", false, false);
@@ -265,15 +268,14 @@ namespace TestDemo
             request8.Headers.Add(new WebTestRequestHeader("Connection", "Keep-Alive"));
             request8.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request8.ExpectedResponseUrl = "http://127.0.0.1:801/app_main.aspx";
-            request8.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            request8.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request8.QueryStringParameters.Add("login_type", "0", false, false);
             request8.QueryStringParameters.Add("user", "admin", false, false);
             request8.QueryStringParameters.Add("v", "true", false, false);
 
             ExtractHiddenFields extractionRule5 = new ExtractHiddenFields();
             extractionRule5.Required = false;
-            // This is the first time group "3" is written. Any request before this one that reads
-            // "{{3}}" sees nothing from this rule.
+            // This is the first time group "3" is written.
             extractionRule5.ContextParameterName = "3";
 
             request8.ExtractValues += new EventHandler<ExtractionEventArgs>(extractionRule5.Extract);
@@ -293,7 +295,7 @@ namespace TestDemo
             request9.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request9.ExpectedResponseUrl = "http://127.0.0.1:801/app_main_satus.aspx";
             request9.ExpectedHttpStatusCode = 200;
-            request9.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            request9.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request9.QueryStringParameters.Add("login_type", "0", false, false);
             request9.QueryStringParameters.Add("user", "admin", false, false);
             request9.QueryStringParameters.Add("v", "true", false, false);
@@ -320,7 +322,7 @@ namespace TestDemo
             request10.Headers.Add(new WebTestRequestHeader("UA-CPU", "x86"));
             request10.ExpectedResponseUrl = "http://127.0.0.1:801/login_Info.aspx";
             request10.ExpectedHttpStatusCode = 200;
-            request10.QueryStringParameters.Add("driver_sid", "{{1}}", false, false);
+            request10.QueryStringParameters.Add("driver_sid", "{{1.driver_sid}}", false, false);
             request10.QueryStringParameters.Add("login_type", "0", false, false);
             request10.QueryStringParameters.Add("user", "admin", false, false);
             request10.QueryStringParameters.Add("v", "true", false, false);
