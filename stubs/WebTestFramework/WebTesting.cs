@@ -319,7 +319,7 @@ namespace Microsoft.VisualStudio.TestTools.WebTesting
     /// <summary>
     /// Names a data source of a web test.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Class)]
     public sealed class DataSourceAttribute : Attribute
     {
         /// <summary>
